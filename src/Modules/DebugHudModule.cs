@@ -2,6 +2,7 @@ using System.Drawing;
 using GTA;
 using GTA.Math;
 using GTA.UI;
+using TropicalMod.Core;
 
 namespace TropicalMod.Modules
 {

@@ -262,7 +262,7 @@ namespace TropicalMod.Modules.Partner
             Function.Call(Hash.CLEAR_ENTITY_LAST_DAMAGE_ENTITY, _partner);
 
             Notification.Show("~g~" + _name + "~s~ " + (spawned ? "chegou" : "topou") +
-                                 " ser seu parceiro" + (female ? "a" : "") + ".");
+                                 " ser seu parceir" + (female ? "a" : "o") + ".");
             Say(PartnerTexts.Pick(_rng, PartnerTexts.Recruited), true, 2500);
             Log.Info("Parceiro recrutado: " + _name + " (spawned=" + spawned + ")");
         }
