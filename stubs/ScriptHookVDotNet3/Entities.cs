@@ -1,9 +1,9 @@
 // Stand-in for ScriptHookVDotNet 3 and the game: the peds, vehicles and blips of one in-memory
 // world, with only the members that TropicalMod and the host call.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using GTA.Math;
+using GTA.Native;
 
 namespace GTA
 {
@@ -181,7 +181,8 @@ namespace GTA
         }
 
         /// <summary>
-        /// Starts a new world: the old entities are gone, the player stands at the origin.
+        /// Starts a new world: the old entities are gone, no native is set to fail, and the
+        /// player stands at the origin in the relationship group PLAYER.
         /// </summary>
         internal static void Reset()
         {
@@ -189,7 +190,11 @@ namespace GTA
             Peds.Clear();
             _lastHandle = 0;
             ModelsLoad = true;
-            Game.Reset(new Player(AddPed(new Vector3(0f, 0f, 0f), false)));
+            Function.Failing.Clear();
+            Function.HashNames.Clear();
+            Ped me = AddPed(new Vector3(0f, 0f, 0f), false);
+            me.RelationshipGroup = Function.HashKey("PLAYER");
+            Game.Reset(new Player(me));
         }
     }
 }

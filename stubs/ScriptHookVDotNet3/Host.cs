@@ -32,10 +32,7 @@ namespace ScriptHookVDotNet3
         {
             _out = output;
             Frame.Clear();
-            Function.Failing.Clear();
-            Function.HashNames.Clear();
             World.Reset();
-            Game.Player.Character.RelationshipGroup = Function.HashKey("PLAYER");
         }
 
         public static int Main(string[] args)
