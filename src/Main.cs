@@ -34,6 +34,7 @@ namespace TropicalMod
         };
 
         private readonly ObjectPool _pool = new ObjectPool();
+        private readonly Dictionary<ModuleBase, NativeCheckboxItem> _items = new Dictionary<ModuleBase, NativeCheckboxItem>();
 
         public Main()
         {
@@ -47,6 +48,7 @@ namespace TropicalMod
                 // any other stage.
                 item.CheckboxChanged += (s, e) => Safe(mod, "toggle", () => mod.SetEnabled(item.Checked));
                 _menu.Add(item);
+                _items[mod] = item;
             }
 
             Tick += OnTick;
@@ -103,8 +105,8 @@ namespace TropicalMod
             foreach (var m in _modules) Safe(m, "OnStop", m.OnStop);
         }
 
-        /// Isola o módulo: se lançar exceção, desliga ele e avisa — o resto continua.
-        private static void Safe(ModuleBase module, string stage, Action action)
+        /// Isola o módulo: se lançar exceção, desliga ele, desmarca a caixa e avisa — o resto continua.
+        private void Safe(ModuleBase module, string stage, Action action)
         {
             try { action(); }
             catch (Exception ex)
@@ -114,6 +116,7 @@ namespace TropicalMod
                 // SetEnabled can throw as well. Swallowing it here keeps the catch from escaping
                 // into the script's event.
                 try { module.SetEnabled(false); } catch { /* nunca deixar o isolamento lançar */ }
+                _items[module].Checked = false;
             }
         }
     }
