@@ -40,9 +40,8 @@ namespace TropicalMod
         {
             _menu = new NativeMenu("TropicalMod", "Módulos");
             _pool.Add(_menu);
-            foreach (var m in _modules)
+            foreach (var mod in _modules)
             {
-                var mod = m;
                 var item = new NativeCheckboxItem(mod.Name, mod.Description, mod.Enabled);
                 // Each checkbox toggles only its own module. A throw here goes through Safe like
                 // any other stage.
@@ -94,7 +93,7 @@ namespace TropicalMod
             if (_menu.Visible) return; // menu aberto segura os atalhos dos módulos
             foreach (var m in _modules)
             {
-                if (m.Enabled) { var mod = m; Safe(mod, "OnKeyDown", () => mod.OnKeyDown(e)); }
+                if (m.Enabled) { Safe(m, "OnKeyDown", () => m.OnKeyDown(e)); }
             }
         }
 
