@@ -221,13 +221,13 @@ namespace TropicalMod.Modules.Partner
             // Drops whatever ambient task the bystander had before group following takes over.
             Function.Call(Hash.CLEAR_PED_TASKS, _partner);
 
-            int grp = Function.Call<int>(Hash.GET_PLAYER_GROUP, (InputArgument)Game.Player);
+            int grp = Function.Call<int>(Hash.GET_PLAYER_GROUP, Game.Player);
             Function.Call(Hash.SET_PED_AS_GROUP_MEMBER, _partner, grp);
             Function.Call(Hash.SET_PED_NEVER_LEAVES_GROUP, _partner, true);
             int rel = Function.Call<int>(Hash.GET_PED_RELATIONSHIP_GROUP_HASH, me);
             // Joins the player's relationship group. Betray later moves the ped to HATES_PLAYER.
             Function.Call(Hash.SET_PED_RELATIONSHIP_GROUP_HASH, _partner, rel);
-            Function.Call(Hash.SET_PED_FLEE_ATTRIBUTES, _partner, (InputArgument)0, false);
+            Function.Call(Hash.SET_PED_FLEE_ATTRIBUTES, _partner, 0, false);
             Function.Call(Hash.SET_PED_COMBAT_ATTRIBUTES, _partner, 46, true);   // enfrenta armado mesmo sem arma
             Function.Call(Hash.SET_PED_COMBAT_ATTRIBUTES, _partner, 5, true);    // sempre luta
 
@@ -390,13 +390,13 @@ namespace TropicalMod.Modules.Partner
         /// </summary>
         private void TrackFriendlyFire(Ped me)
         {
-            bool damagedByPlayer = Function.Call<bool>(Hash.HAS_ENTITY_BEEN_DAMAGED_BY_ENTITY, _partner, (InputArgument)me, true);
+            bool damagedByPlayer = Function.Call<bool>(Hash.HAS_ENTITY_BEEN_DAMAGED_BY_ENTITY, _partner, me, true);
             // Damage from the player's current vehicle also counts, so running the partner over is
             // penalized too.
             Vehicle veh = me.IsInVehicle() ? me.CurrentVehicle : null;
             if (!damagedByPlayer && veh != null)
             {
-                damagedByPlayer = Function.Call<bool>(Hash.HAS_ENTITY_BEEN_DAMAGED_BY_ENTITY, _partner, (InputArgument)veh, true);
+                damagedByPlayer = Function.Call<bool>(Hash.HAS_ENTITY_BEEN_DAMAGED_BY_ENTITY, _partner, veh, true);
             }
 
             if (!damagedByPlayer) { return; }
@@ -547,8 +547,8 @@ namespace TropicalMod.Modules.Partner
                     Function.Call(Hash.TASK_LEAVE_ANY_VEHICLE, partner, 0, 256);
                 }
 
-                Function.Call(Hash.TASK_SMART_FLEE_PED, partner, (InputArgument)me,
-                    (InputArgument)500f, -1, false, false);
+                Function.Call(Hash.TASK_SMART_FLEE_PED, partner, me,
+                    500f, -1, false, false);
                 Notification.Show("~r~" + name + " te dedurou pra polícia!");
             }
             else
@@ -558,14 +558,14 @@ namespace TropicalMod.Modules.Partner
                 // The HATES_PLAYER relationship group turns the ped hostile, and the combat task
                 // starts the attack immediately.
                 Function.Call(Hash.SET_PED_RELATIONSHIP_GROUP_HASH, partner, hates);
-                Function.Call(Hash.TASK_COMBAT_PED, partner, (InputArgument)me, (InputArgument)0, (InputArgument)16);
+                Function.Call(Hash.TASK_COMBAT_PED, partner, me, 0, 16);
                 Notification.Show("~r~" + name + " te traiu!");
             }
 
             // Som de derrota.
             Function.Call(Hash.PLAY_SOUND_FRONTEND,
-                (InputArgument)(-1), (InputArgument)"LOSER",
-                (InputArgument)"HUD_AWARDS", (InputArgument)true);
+                -1, "LOSER",
+                "HUD_AWARDS", true);
 
             Log.Info("Traição: " + name + " (" + (snitch ? "dedurou" : "atacou") + ")");
 
