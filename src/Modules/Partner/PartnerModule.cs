@@ -50,6 +50,8 @@ namespace TropicalMod.Modules.Partner
         private const int BetrayalCheckMs = 20000;
         // Chance de trair na tentativa, desde que a lealdade esteja crítica.
         private const int BetrayalChancePercent = 35;
+        // Lealdade em que o parceiro avisa que a confiança tá acabando.
+        private const int WarningLoyalty = 35;
         // Cooldown entre falas ambiente (pra não virar metralhadora de tela).
         private const int ChatterCooldownMs = 6000;
 
@@ -484,7 +486,7 @@ namespace TropicalMod.Modules.Partner
             _loyalty = Math.Max(0, Math.Min(100, _loyalty + delta));
 
             // Se chegou na zona crítica agora, avisa a tensão.
-            if (before > BetrayalChancePercent && _loyalty <= BetrayalChancePercent)
+            if (before > WarningLoyalty && _loyalty <= WarningLoyalty)
             {
                 // Spoken only on the downward crossing. Further drops while already at or below 35
                 // say nothing.
@@ -604,7 +606,7 @@ namespace TropicalMod.Modules.Partner
             // Above 60 is green, above 35 yellow, otherwise red. So 60 shows yellow and 35 shows
             // red.
             string loyaltyColor = _loyalty > 60 ? "~g~" :
-                                  _loyalty > BetrayalChancePercent ? "~y~" : "~r~";
+                                  _loyalty > WarningLoyalty ? "~y~" : "~r~";
             _hud.Caption = _name + "  |  Lealdade " + loyaltyColor + _loyalty + "%";
             _hud.Draw();
         }
