@@ -123,8 +123,8 @@ namespace TropicalMod.Modules.SocialFeed
             if (wanted > _lastWanted)
             {
                 _maxWantedThisChase = Math.Max(_maxWantedThisChase, wanted);
-                // A 3 s cooldown (SpeedingHoldMs reused), so a fast climb of stars posts once.
-                Emit(CrimeKind.WantedUp, wanted, SpeedingHoldMs);
+                // A 3 s cooldown, so a fast climb of stars posts once.
+                Emit(CrimeKind.WantedUp, wanted, 3000);
             }
             else if (wanted == 0 && _lastWanted > 0)
             {
