@@ -205,10 +205,10 @@ namespace TropicalMod.Modules.SocialFeed
 
         private static bool IsCop(Ped p)
         {
-            int group = Function.Call<int>(Hash.GET_PED_TYPE, p);
-            return group == 6 ||                // PED_TYPE_COP
-                   group == 27 ||               // SWAT
-                   group == 29;                 // exército
+            int pedType = Function.Call<int>(Hash.GET_PED_TYPE, p);
+            return pedType == 6 ||              // PED_TYPE_COP
+                   pedType == 27 ||             // SWAT
+                   pedType == 29;               // exército
         }
 
         // ---------- feed ----------
