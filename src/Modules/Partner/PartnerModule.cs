@@ -549,8 +549,7 @@ namespace TropicalMod.Modules.Partner
                     Function.Call(Hash.TASK_LEAVE_ANY_VEHICLE, partner, 0, 256);
                 }
 
-                Function.Call(Hash.TASK_SMART_FLEE_PED, partner, me,
-                    500f, -1, false, false);
+                Function.Call(Hash.TASK_SMART_FLEE_PED, partner, me, 500f, -1, false, false);
                 Notification.Show("~r~" + name + " te dedurou pra polícia!");
             }
             else
@@ -565,9 +564,7 @@ namespace TropicalMod.Modules.Partner
             }
 
             // Som de derrota.
-            Function.Call(Hash.PLAY_SOUND_FRONTEND,
-                -1, "LOSER",
-                "HUD_AWARDS", true);
+            Function.Call(Hash.PLAY_SOUND_FRONTEND, -1, "LOSER", "HUD_AWARDS", true);
 
             Log.Info("Traição: " + name + " (" + (snitch ? "dedurou" : "atacou") + ")");
 
